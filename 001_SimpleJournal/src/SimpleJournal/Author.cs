@@ -1,0 +1,5 @@
+namespace EvtaRen.SimpleJournal {
+	public class Author {
+		public string Name { get; set; }
+	}
+}
