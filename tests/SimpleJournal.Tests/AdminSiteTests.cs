@@ -111,7 +111,7 @@ public class AdminSiteTests : IClassFixture<AdminSite>
     static string Update(string name) => "Admin/UpdateJournal.aspx?file=journal-" + name + ".xml";
 
     [Fact]
-    public async Task CreateJournal_WritesTheJournalAndRedirectsToTheList_ButNothingWithAnEmptyField()
+    public async Task CreateJournal_WritesTheJournalAndRedirectsToTheList_ButNothingWithAnEmptyFieldOrATakenName()
     {
         var name = site.NewJournalName();
         var response = await site.Post("Admin/CreateJournal.aspx", "journalSource", "My travels", "journalFileName", name);
@@ -119,6 +119,12 @@ public class AdminSiteTests : IClassFixture<AdminSite>
         Assert.Equal(HttpStatusCode.Found, response.StatusCode);
         Assert.EndsWith("Default.aspx?action=list", response.Headers.Location!.OriginalString);
         Assert.Equal("My travels", site.Load(name).Source);
+
+        await site.Post(Update(name), "entryAuthor", "Ann", "entryText", "Day one", "entrySubmit", "Add entry");
+        var again = await site.Post("Admin/CreateJournal.aspx", "journalSource", "Other travels", "journalFileName", name);
+        Assert.Equal(HttpStatusCode.InternalServerError, again.StatusCode);
+        Assert.Equal("My travels", site.Load(name).Source);
+        Assert.Single(site.Load(name).Entries);
 
         var empty = site.NewJournalName();
         await site.Post("Admin/CreateJournal.aspx", "journalSource", "", "journalFileName", empty);

@@ -17,6 +17,10 @@ namespace EvtaRen.SimpleJournal.Web.Admin
                 journal.Source = Request.Form["journalSource"];
                 string fileName = Request.Form["journalFileName"];
                 journal.FileName = "journal-" + fileName + ".xml";
+                if (System.IO.File.Exists(System.IO.Path.Combine(Server.MapPath("../"), journal.FileName)))
+                {
+                    throw new Exception("Journal " + journal.FileName + " already exists.");
+                }
                 journal.Save(Server.MapPath("../"));
                 Response.Redirect("Default.aspx?action=list", true);
             }
