@@ -123,8 +123,9 @@ public class AdminSiteTests : IClassFixture<AdminSite>
         await site.Post(Update(name), "entryAuthor", "Ann", "entryText", "Day one", "entrySubmit", "Add entry");
         var again = await site.Post("Admin/CreateJournal.aspx", "journalSource", "Other travels", "journalFileName", name);
         Assert.Equal(HttpStatusCode.InternalServerError, again.StatusCode);
-        Assert.Equal("My travels", site.Load(name).Source);
-        Assert.Single(site.Load(name).Entries);
+        var kept = site.Load(name);
+        Assert.Equal("My travels", kept.Source);
+        Assert.Single(kept.Entries);
 
         var empty = site.NewJournalName();
         await site.Post("Admin/CreateJournal.aspx", "journalSource", "", "journalFileName", empty);
