@@ -5,7 +5,7 @@ using Xunit;
 
 namespace EvtaRen.SimpleJournal.Tests;
 
-/// <summary>Starts the admin site with 002_Admin/run on free ports and stops it by its process id.</summary>
+/// <summary>Starts the admin site with ./run on free ports and stops it by its process id.</summary>
 public sealed class AdminSite : IAsyncLifetime
 {
     readonly string prefix = "test" + Guid.NewGuid().ToString("N");
@@ -22,10 +22,10 @@ public sealed class AdminSite : IAsyncLifetime
         {
             root = Path.GetDirectoryName(root)!;
         }
-        SiteDirectory = Path.Combine(root, "002_Admin", "src", "velmeNex");
+        SiteDirectory = Path.Combine(root, "src", "SimpleJournal.Web");
 
         var port = FreePort();
-        var start = new ProcessStartInfo("bash", Path.Combine(root, "002_Admin", "run"));
+        var start = new ProcessStartInfo("bash", Path.Combine(root, "run"));
         start.Environment["PORT"] = port.ToString();
         start.Environment["FASTCGI_PORT"] = FreePort().ToString();
         host = Process.Start(start)!;
