@@ -57,34 +57,34 @@ namespace EvtaRen.SimpleJournal {
 		/// <param name="file">The XML file to open.</param>
 		/// <returns>Whether the file was loaded successfully.</returns>
 		public bool Load(string file) {
-			var xDoc = System.Xml.Linq.XDocument.Load(file);
+			var xDoc = XDocument.Load(file);
 
 			try {
 				Source = xDoc.Root.Attribute("source").Value;
 				FileName = xDoc.Root.Attribute("fileName").Value;
 
 				if (xDoc.Root.Elements("entry").Count() > 0) {
-					Entry t;
-					Supplement s;
+					Entry entry;
+					Supplement supplement;
 					foreach (XElement entryEl in xDoc.Root.Elements("entry")) {
-						t = new Entry();
-						t.id = new Guid(entryEl.Attribute("id").Value);
-						t.Author = new Author() { Name = entryEl.Element("author").Element("name").Value };
-						t.dateCreated = DateTime.Parse(entryEl.Element("dateCreated").Value);
-						t.dateUpdated = DateTime.Parse(entryEl.Element("dateUpdated").Value);
-						t.Text = entryEl.Element("text").Value;
+						entry = new Entry();
+						entry.id = new Guid(entryEl.Attribute("id").Value);
+						entry.Author = new Author() { Name = entryEl.Element("author").Element("name").Value };
+						entry.dateCreated = DateTime.Parse(entryEl.Element("dateCreated").Value);
+						entry.dateUpdated = DateTime.Parse(entryEl.Element("dateUpdated").Value);
+						entry.Text = entryEl.Element("text").Value;
 
-						entries.Add(t);
+						entries.Add(entry);
 
 						// It's okay not to have supplements.
 						if (entryEl.Element("supplements").Elements("supplement").Count() > 0) {
 							foreach (XElement supplEl in entryEl.Element("supplements").Elements("supplement")) {
-								s = new Supplement();
-								s.id = int.Parse(supplEl.Attribute("id").Value);
-								s.dateAdded = DateTime.Parse(supplEl.Element("dateAdded").Value);
-								s.Text = supplEl.Element("text").Value;
+								supplement = new Supplement();
+								supplement.id = int.Parse(supplEl.Attribute("id").Value);
+								supplement.dateAdded = DateTime.Parse(supplEl.Element("dateAdded").Value);
+								supplement.Text = supplEl.Element("text").Value;
 
-								t.supplements.Add(s);
+								entry.supplements.Add(supplement);
 							}
 						}
 					}
